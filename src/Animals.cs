@@ -617,7 +617,8 @@ internal static class Animals {
     (
         AccessTools.Method(typeof(BaseAI), "UpdateAI"),
         null,
-        false
+        false,
+        new[] { typeof(BaseAI), typeof(float) }
     );
     private static readonly System.Action<BaseAI, float> Idle = AccessTools.MethodDelegate<System.Action<BaseAI, float>>
     (

@@ -71,7 +71,7 @@ internal static class CatchUp
     }
 
     // the player a tame follows, for monsters and animals alike
-    private static GameObject Leader(Character tame)
+    internal static GameObject Leader(Character tame)
     {
         BaseAI ai = tame.GetBaseAI();
         if (ai is MonsterAI monster)
