@@ -43,6 +43,7 @@ namespace UnityEngine
             var map = new Dictionary<Object, Object>();
             var copy = Copy(original, map);
             copy.name = original.name + "(Clone)";
+            copy.m_active = true;   // a prefab is an inactive template; what is made from it lives
             foreach (var pair in map)
             {
                 if (pair.Value is not Component component || component is Transform) continue;
