@@ -37,6 +37,7 @@ namespace BepInEx.Configuration
         internal ConfigFile File;
         public ConfigDefinition Definition { get; internal set; }
         public ConfigDescription Description { get; internal set; }
+        public object DefaultValue { get; internal set; }
         public abstract object BoxedValue { get; set; }
     }
 
@@ -79,7 +80,7 @@ namespace BepInEx.Configuration
         {
             var definition = new ConfigDefinition(section, key);
             if (_entries.TryGetValue(definition, out var known)) return (ConfigEntry<T>)known;
-            var entry = new ConfigEntry<T> { File = this, Definition = definition, Description = configDescription };
+            var entry = new ConfigEntry<T> { File = this, Definition = definition, Description = configDescription, DefaultValue = defaultValue };
             entry.Init(defaultValue);
             _entries[definition] = entry;
             return entry;
@@ -107,17 +108,12 @@ namespace BepInEx.Logging
         public ManualLogSource(string sourceName) => SourceName = sourceName;
         public string SourceName { get; }
 
-        /// <summary>Every line logged, as "Level: text".</summary>
-        public event Action<string> LogEvent;
-
         public void LogInfo(object data) => Log("Info", data);
         public void LogWarning(object data) => Log("Warning", data);
 
         void Log(string level, object data)
         {
-            var line = $"[{level,-7}:{SourceName,10}] {data}";
-            Console.WriteLine(line);
-            LogEvent?.Invoke(level + ": " + data);
+            Console.WriteLine($"[{level,-7}:{SourceName,10}] {data}");
         }
     }
 }
