@@ -34,6 +34,7 @@ internal static class Taming
     }
 
     private static readonly Dictionary<GameObject, Original> Originals = new();
+    private static readonly Dictionary<string, GameObject> Offspring = new();
     private static readonly Dictionary<Growup, float> GrowTimes = new();
     private static readonly HashSet<GameObject> Touched = new();
     private static bool _dirty = true;
@@ -66,6 +67,7 @@ internal static class Taming
     {
         Dictionary<string, Wanted> wanted = Wants();
         Animals.ClearFood();
+        Offspring.Clear();
         foreach (string name in wanted.Keys)
         {
             GameObject prefab = ZNetScene.instance.GetPrefab(name);
@@ -213,6 +215,11 @@ internal static class Taming
         }
 
         GameObject young = want.Offspring != null && Settings.Breeding.Value ? ZNetScene.instance.GetPrefab(want.Offspring) : null;
+        if (young != null)
+        {
+            Offspring[prefab.name] = young;
+        }
+
         if (young != null && procreation == null)
         {
             prefab.AddComponent<Procreation>().m_offspring = young;
@@ -246,6 +253,19 @@ internal static class Taming
         if (procreation != null && !original.HadProcreation)
         {
             UnityEngine.Object.DestroyImmediate(procreation);
+        }
+    }
+
+    // A prefab that is its own offspring would point at the instance once cloned, so each one is pointed back at the prefab.
+    [HarmonyPatch(typeof(Procreation), "Awake")]
+    private static class Young
+    {
+        private static void Postfix(Procreation __instance)
+        {
+            if (Offspring.TryGetValue(Utils.GetPrefabName(__instance.gameObject), out GameObject young))
+            {
+                __instance.m_offspring = young;
+            }
         }
     }
 

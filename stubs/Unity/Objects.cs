@@ -69,7 +69,12 @@ namespace UnityEngine
                 clone.m_gameObject = copy;
                 clone.m_awake = false;
                 if (clone is Transform t) t.m_children = new List<Transform>();
-                if (clone is MonoBehaviour b) b.m_started = false;
+                if (clone is MonoBehaviour b)
+                {
+                    b.m_started = false;
+                    b.m_coroutines = new List<Coroutine>();
+                    b.m_invokes = new List<(string, float, float)>();
+                }
                 copy.m_components.Add(clone);
                 map[component] = clone;
             }
@@ -225,8 +230,8 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         internal bool m_started;
-        internal readonly List<Coroutine> m_coroutines = new List<Coroutine>();
-        internal readonly List<(string method, float next, float rate)> m_invokes = new List<(string, float, float)>();
+        internal List<Coroutine> m_coroutines = new List<Coroutine>();
+        internal List<(string method, float next, float rate)> m_invokes = new List<(string, float, float)>();
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {

@@ -108,6 +108,7 @@ public class Procreation : MonoBehaviour
     Tameable m_tameable;
     GameObject m_myPrefab;
 
+    [MethodImpl(MethodImplOptions.NoInlining)]
     void Awake()
     {
         m_nview = GetComponent<ZNetView>();
