@@ -21,6 +21,18 @@ public class LevelTests
         Assert.Equal("$enemy_wolf earned a star: 1 now", MessageHud.instance.m_shown.Last());
     }
 
+    [Fact]
+    public void A_tame_at_the_most_stars_earns_no_more()
+    {
+        Host.NewWorld();
+        Host.Set("2 - Tame levels", "Most stars", 2);
+        Character wolf = Host.Spawn("Wolf", 5f, tamed: true);
+        wolf.SetLevel(3);
+        Host.Hit(Host.Spawn("Troll", 8f), wolf, 1e6f);
+        Assert.Equal(3, wolf.GetLevel());
+        Assert.Contains("Stars: 2 (the most)", Host.Hover(wolf));
+    }
+
     // J8
     [Fact]
     public void A_players_kill_pays_only_its_followers_within_30_m()

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using BepInEx.Bootstrap;
+using UnityEngine;
 using Xunit;
 
 namespace RaldaDor.Tests;
@@ -58,6 +59,9 @@ public class LoadTests
         wolf.GetComponent<MonsterAI>().SetFollowTarget(player.gameObject);
         Localization.instance.SetLanguage("German");
         Assert.Contains("Sterne: 0 (0 % bis zum nächsten)", Host.Hover(wolf));
+        Frames.Step(0.1f);
+        Transform status = EnemyHud.instance.m_hudRoot.transform.GetChild(0).Find("RaldaDor_CreatureHud/Status");
+        Assert.Equal("Erfahrung 0 %", status.GetComponent<TMPro.TMP_Text>().text);
 
         Host.Hit(Host.Spawn("Troll", 8f), wolf, 1e6f);
         Assert.Equal("$enemy_wolf hat einen Stern verdient: jetzt 1", MessageHud.instance.m_shown.Last());

@@ -69,6 +69,48 @@ public class TamingTests
         Host.Set(Taming, "Tame only near a player", false);
         Host.Run(75f);
         Assert.True(far.IsTamed());
+        Assert.Equal(180f, Host.Spawn("Wolf", 5f).GetComponent<Tameable>().m_tamingTime);
+    }
+
+    [Fact]
+    public void A_monster_far_from_players_makes_no_progress()
+    {
+        Host.NewWorld();
+        Character troll = Host.Spawn("Troll", 200f);
+        Host.Drop("Mushroom", 201f);
+        Host.Run(30f);
+        Assert.False(troll.GetComponent<Tameable>().IsHungry());
+        Assert.Contains("0%", Host.Hover(troll));
+        Host.Set(Taming, "Tame only near a player", false);
+        Host.Run(30f);
+        Assert.DoesNotContain("( $hud_tameness 0%", Host.Hover(troll));
+    }
+
+    [Fact]
+    public void Fed_time_counts_for_tames_and_at_least_ten_minutes_while_being_tamed()
+    {
+        Host.NewWorld();
+        Host.Set(Taming, "Fed time", 0.5f);
+        Character tame = Host.Spawn("Boar", 5f, tamed: true);
+        Character wild = Host.Spawn("Boar", -5f);
+        Host.Feed(tame);
+        Host.Feed(wild);
+        Host.Run(310f, 1f);
+        Assert.True(tame.GetComponent<Tameable>().IsHungry());
+        Assert.False(wild.GetComponent<Tameable>().IsHungry());
+        Host.Run(300f, 1f);
+        Assert.True(wild.GetComponent<Tameable>().IsHungry());
+    }
+
+    [Fact]
+    public void Command_every_tame_off_leaves_only_the_games_commandable_ones()
+    {
+        Player player = Host.NewWorld();
+        Host.Set(Taming, "Command every tame", false);
+        Assert.False(Host.Spawn("Troll", 5f, tamed: true).GetComponent<Tameable>().Interact(player, false, false));
+        Character wolf = Host.Spawn("Wolf", 5f, tamed: true);
+        Assert.True(wolf.GetComponent<Tameable>().Interact(player, false, false));
+        Assert.Equal(player.gameObject, wolf.GetComponent<MonsterAI>().GetFollowTarget());
     }
 
     // J4
@@ -109,6 +151,39 @@ public class TamingTests
         Character young = Character.GetAllCharacters().FirstOrDefault(c => c.IsTamed() && c.GetLevel() == 3);
         Assert.NotNull(young);
         Assert.Equal("Deer(Clone)", young.gameObject.name);
+    }
+
+    [Fact]
+    public void Young_grow_up_in_the_set_time_and_breeding_off_takes_the_mods_young_away()
+    {
+        Host.NewWorld();
+        Host.Set(Taming, "Growing up time", 0.05f);
+        Host.Spawn("Boar_piggy", 5f, tamed: true);
+        Host.Run(160f);
+        Assert.Equal(0, Count("Boar_piggy"));
+        Assert.True(Character.GetAllCharacters().Single(c => c.gameObject.name == "Boar(Clone)").IsTamed());
+
+        Assert.NotNull(ZNetScene.instance.GetPrefab("Deer").GetComponent<Procreation>());
+        Host.Set(Taming, "Breeding", false);
+        Assert.Null(ZNetScene.instance.GetPrefab("Deer").GetComponent<Procreation>());
+        Assert.NotNull(ZNetScene.instance.GetPrefab("Boar").GetComponent<Procreation>());
+    }
+
+    [Fact]
+    public void A_knocked_out_tame_has_no_young()
+    {
+        Host.NewWorld();
+        Character[] parents = { Host.Spawn("Deer", 10f, tamed: true), Host.Spawn("Deer", 11f, tamed: true) };
+        foreach (Character parent in parents)
+            Host.Feed(parent);
+        Host.Set("5 - Knocked out", "Recovery time", 3600f);
+        Host.Hit(parents[0], Host.Spawn("Wolf", 12f), 1e6f);
+        for (int i = 0; i < 40; i++)
+        {
+            Host.Run(10f);
+            Assert.False(parents[0].GetComponent<Procreation>().IsPregnant());
+        }
+        Assert.True(Count("Deer") > 2);
     }
 
     // J5
