@@ -9,17 +9,16 @@ public class TamingTests
     private const string Taming = "1 - Taming";
     private const string Creatures = "6 - Tameable creatures";
 
-    private static GameObject Trough(float x, string item)
+    private static void Trough(float z, string item)
     {
         var trough = new GameObject("Trough");
         trough.SetActive(false);
         trough.AddComponent<ZNetView>();
         trough.AddComponent<Container>().m_name = "$bv_trough";
         trough.AddComponent<CapsuleCollider>();
-        trough.transform.position = new Vector3(x, 0f, 0f);
+        trough.transform.position = new Vector3(0f, 0f, z);
         trough.SetActive(true);
         trough.GetComponent<Container>().GetInventory().AddItem(ObjectDB.instance.GetItemPrefab(item).GetComponent<ItemDrop>().m_itemData);
-        return trough;
     }
 
     // J2
@@ -31,7 +30,7 @@ public class TamingTests
         Character deer = Host.Spawn("Deer", 20f);
         Host.Drop("Raspberry", 23f);
         Character troughDeer = Host.Spawn("Deer", 0f, 20f);
-        Trough(3f, "Blueberries").transform.position = new Vector3(0f, 0f, 23f);
+        Trough(23f, "Blueberries");
         Character troll = Host.Spawn("Troll", -20f);
         Host.Drop("Mushroom", -23f);
         Host.Set(Creatures, "Other creatures", "Eikthyr: Raspberry");
