@@ -63,7 +63,8 @@ public class TamingTests
         Assert.False(near.IsTamed());
         Host.Run(30f);
         Assert.True(near.IsTamed());
-        Assert.Contains("0%", Host.Hover(far));
+        Assert.False(far.IsTamed());
+        Assert.Contains("$hud_tameness 0%", Host.Hover(far));
 
         Host.Set(Taming, "Tame only near a player", false);
         Host.Run(75f);
@@ -79,7 +80,7 @@ public class TamingTests
         Host.Drop("Mushroom", 201f);
         Host.Run(30f);
         Assert.False(troll.GetComponent<Tameable>().IsHungry());
-        Assert.Contains("0%", Host.Hover(troll));
+        Assert.Contains("$hud_tameness 0%", Host.Hover(troll));
         Host.Set(Taming, "Tame only near a player", false);
         Host.Run(30f);
         Assert.DoesNotContain("( $hud_tameness 0%", Host.Hover(troll));
