@@ -10,7 +10,6 @@ namespace UnityEngine
         public static Vector2 zero => default;
         public static Vector2 one => new Vector2(1f, 1f);
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
-        public static Vector2 operator -(Vector2 a) => new Vector2(-a.x, -a.y);
         public static bool operator ==(Vector2 a, Vector2 b) => a.x == b.x && a.y == b.y;
         public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
     }
@@ -43,13 +42,6 @@ namespace UnityEngine
         public float x, y, z, w;
         public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
         public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
-
-        // a turn about the vertical axis, in degrees
-        public static Quaternion Euler(float x, float y, float z)
-        {
-            float half = y * Mathf.Deg2Rad * 0.5f;
-            return new Quaternion(0f, MathF.Sin(half), 0f, MathF.Cos(half));
-        }
 
         public static Vector3 operator *(Quaternion q, Vector3 v)
         {

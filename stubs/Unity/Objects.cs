@@ -17,7 +17,6 @@ namespace UnityEngine
         static bool Alive(Object o) => o is not null && !o.m_destroyed;
         public static bool operator ==(Object a, Object b) => Alive(a) || Alive(b) ? ReferenceEquals(a, b) : true;
         public static bool operator !=(Object a, Object b) => !(a == b);
-        public static implicit operator bool(Object o) => Alive(o);
         public override bool Equals(object other) => ReferenceEquals(this, other);
         public override int GetHashCode() => base.GetHashCode();
 
@@ -123,7 +122,6 @@ namespace UnityEngine
         }
 
         public Transform transform => (Transform)m_components[0];
-        public GameObject gameObject => this;
         public bool activeSelf => m_active;
         public bool activeInHierarchy => m_active && (transform.m_parent == null || transform.m_parent.gameObject.activeInHierarchy);
 
@@ -246,7 +244,7 @@ namespace UnityEngine
         }
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Transform m_parent;
         internal List<Transform> m_children = new List<Transform>();
@@ -258,7 +256,6 @@ namespace UnityEngine
         public Transform root => m_parent == null ? this : m_parent.root;
         public int childCount => m_children.Count;
         public Transform GetChild(int index) => m_children[index];
-        public IEnumerator GetEnumerator() => m_children.GetEnumerator();
 
         public Vector3 position
         {

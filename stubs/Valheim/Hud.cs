@@ -89,6 +89,7 @@ public class EnemyHud : MonoBehaviour
         return go;
     }
 
+    [MethodImpl(MethodImplOptions.NoInlining)]
     void LateUpdate()
     {
         var player = Player.m_localPlayer;
