@@ -132,6 +132,16 @@ public class TamingTests
         Assert.True(Vector3.Distance(deer.transform.position, player.transform.position) > 40f);
     }
 
+    [Fact]
+    public void A_tamed_deer_picks_its_follow_up_again_by_name()
+    {
+        Player player = Host.NewWorld();
+        Character deer = Host.Spawn("Deer", 30f, tamed: true);
+        deer.GetComponent<ZNetView>().GetZDO().Set(ZDOVars.s_follow, player.GetPlayerName());
+        Host.Run(20f);
+        Assert.True(Vector3.Distance(deer.transform.position, player.transform.position) < 5f);
+    }
+
     private static int Count(string prefab) => BaseAI.BaseAIInstances.Count(ai => ai.gameObject.name == prefab + "(Clone)");
 
     // J5
