@@ -12,10 +12,9 @@ namespace BepInEx
     [AttributeUsage(AttributeTargets.Class)]
     public class BepInPlugin : Attribute
     {
-        public BepInPlugin(string GUID, string Name, string Version) { this.GUID = GUID; this.Name = Name; this.Version = Version; }
+        public BepInPlugin(string GUID, string Name, string Version) { this.GUID = GUID; this.Name = Name; }
         public string GUID { get; }
         public string Name { get; }
-        public string Version { get; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -41,7 +40,6 @@ namespace BepInEx
 
     public class PluginInfo
     {
-        public BepInPlugin Metadata { get; internal set; }
         public BaseUnityPlugin Instance { get; internal set; }
     }
 }
@@ -59,7 +57,7 @@ namespace BepInEx.Bootstrap
             {
                 var metadata = type.GetCustomAttribute<BepInPlugin>();
                 if (metadata == null || !typeof(BaseUnityPlugin).IsAssignableFrom(type)) continue;
-                var info = new PluginInfo { Metadata = metadata };
+                var info = new PluginInfo();
                 PluginInfos[metadata.GUID] = info;
                 info.Instance = (BaseUnityPlugin)new GameObject("BepInEx_Manager").AddComponent(type);
             }

@@ -334,6 +334,9 @@ namespace UnityEngine
                 foreach (var coroutine in behaviour.m_coroutines.ToArray())
                     if (!coroutine.m_routine.MoveNext()) behaviour.m_coroutines.Remove(coroutine);
             }
+            foreach (var component in Live.ToArray())
+                if (component is Rigidbody body && !body.m_destroyed && body.gameObject.activeInHierarchy)
+                    body.position += body.linearVelocity * dt;
             foreach (var behaviour in Running()) Call(behaviour, "LateUpdate");
         }
 

@@ -24,6 +24,7 @@ namespace UnityEngine
         }
     }
 
+    // moved by its velocity at every frame's physics step
     public class Rigidbody : Component
     {
         public Vector3 linearVelocity;

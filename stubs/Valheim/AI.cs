@@ -13,6 +13,7 @@ public class BaseAI : MonoBehaviour
     protected ZSyncAnimation m_animator;
     protected ZNetView m_nview;
     protected Character m_targetCreature;
+    Rigidbody m_body;
     bool m_alerted;
     Vector3 m_lookDir = Vector3.forward;
 
@@ -21,6 +22,7 @@ public class BaseAI : MonoBehaviour
         m_character = GetComponent<Character>();
         m_animator = GetComponent<ZSyncAnimation>();
         m_nview = GetComponent<ZNetView>();
+        m_body = GetComponent<Rigidbody>();
         if (m_nview.GetZDO().GetLong(ZDOVars.s_spawnTime) == 0L) m_nview.GetZDO().Set(ZDOVars.s_spawnTime, ZNet.instance.GetTime().Ticks);
         BaseAIInstances.Add(this);
     }
@@ -46,7 +48,7 @@ public class BaseAI : MonoBehaviour
     public void SetAlerted(bool alert) => m_alerted = alert;
     public bool IsAlerted() => m_alerted;
     public bool HaveTarget() => m_targetCreature != null;
-    public void StopMoving() { }
+    public void StopMoving() => m_body.linearVelocity = Vector3.zero;
 
     // nothing stands in the way on open ground
     public bool HavePath(Vector3 target) => true;
@@ -62,8 +64,9 @@ public class BaseAI : MonoBehaviour
             StopMoving();
             return true;
         }
+        // the body carries it there, without passing the point this frame
         m_lookDir = away.normalized;
-        transform.position += m_lookDir * Mathf.Min(away.magnitude, (run ? m_runSpeed : m_walkSpeed) * dt);
+        m_body.linearVelocity = m_lookDir * Mathf.Min(run ? m_runSpeed : m_walkSpeed, away.magnitude / dt);
         return false;
     }
 
