@@ -167,11 +167,13 @@ public class TamingTests
     public void Young_grow_up_in_the_set_time_and_breeding_off_takes_the_mods_young_away()
     {
         Host.NewWorld();
-        Host.Set(Taming, "Growing up time", 0.05f);
         Host.Spawn("Boar_piggy", 5f, tamed: true);
+        Host.Set(Taming, "Growing up time", 0.05f);
+        Host.Spawn("Boar_piggy", -5f, tamed: true);
         Host.Run(160f);
         Assert.Equal(0, Count("Boar_piggy"));
-        Assert.True(Character.GetAllCharacters().Single(c => c.gameObject.name == "Boar(Clone)").IsTamed());
+        Assert.All(Character.GetAllCharacters().Where(c => c.gameObject.name == "Boar(Clone)"), c => Assert.True(c.IsTamed()));
+        Assert.Equal(2, Count("Boar"));
 
         Assert.NotNull(ZNetScene.instance.GetPrefab("Deer").GetComponent<Procreation>());
         Host.Set(Taming, "Breeding", false);

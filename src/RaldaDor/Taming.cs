@@ -98,6 +98,17 @@ internal static class Taming
 
             growup.m_growTime = time * Settings.GrowTime.Value;
         }
+
+        // Young already born count from their birth, so they take their prefab's new time too.
+        foreach (BaseAI ai in BaseAI.BaseAIInstances)
+        {
+            Growup young = ai.GetComponent<Growup>();
+            GameObject prefab = young != null ? ZNetScene.instance.GetPrefab(Utils.GetPrefabName(young.gameObject)) : null;
+            if (prefab != null && prefab.GetComponent<Growup>() != null)
+            {
+                young.m_growTime = prefab.GetComponent<Growup>().m_growTime;
+            }
+        }
     }
 
     // The game's tames always, for their taming time, fed time, command and food; the mod's own while "Tame more creatures" is on and their food is set.
