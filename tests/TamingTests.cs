@@ -49,6 +49,20 @@ public class TamingTests
         Assert.NotNull(Host.Spawn("Wolf", -20f).GetComponent<Tameable>());
     }
 
+    // the prefabs outlive a world, so a setting changed in the main menu holds in the next one
+    [Fact]
+    public void Tame_more_creatures_turned_off_between_worlds_holds_in_the_next()
+    {
+        Host.NewWorld();
+        Assert.NotNull(Host.Spawn("Deer", 20f).GetComponent<Tameable>());
+        Game.StopWorld();
+        Host.Set(Taming, "Tame more creatures", false);
+        Game.StartWorld();
+        Frames.Step(0.1f);
+        Assert.Null(Host.Spawn("Deer", 20f).GetComponent<Tameable>());
+        Assert.NotNull(Host.Spawn("Wolf", -20f).GetComponent<Tameable>());
+    }
+
     // J3
     [Fact]
     public void Taming_takes_the_set_time_and_only_near_a_player()

@@ -49,17 +49,15 @@ internal static class Taming
             return;
         }
 
-        if (_scene != ZNetScene.instance)
-        {
-            Touched.Clear();
-        }
-        else if (!_dirty)
+        if (_scene == ZNetScene.instance && !_dirty)
         {
             return;
         }
 
+        // The game loads its prefabs once, so what an earlier world changed is still there; only prefabs gone are dropped.
         _dirty = false;
         _scene = ZNetScene.instance;
+        Touched.RemoveWhere(prefab => prefab == null);
         Apply();
     }
 

@@ -54,7 +54,7 @@ public class ObjectDB : MonoBehaviour
     void Awake()
     {
         instance = this;
-        Prefabs.Items(this);
+        m_items.AddRange(Prefabs.Items());
     }
 
     public GameObject GetItemPrefab(string name) => m_items.Find(i => i.name == name);

@@ -164,7 +164,7 @@ public class ZNetScene : MonoBehaviour
     void Awake()
     {
         instance = this;
-        Prefabs.Creatures(this);
+        m_prefabs.AddRange(Prefabs.Creatures());
     }
 
     public GameObject GetPrefab(string name) => m_prefabs.Find(p => p.name == name);
