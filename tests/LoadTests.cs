@@ -65,5 +65,7 @@ public class LoadTests
 
         Host.Hit(Host.Spawn("Troll", 8f), wolf, 1e6f);
         Assert.Equal("$enemy_wolf hat einen Stern verdient: jetzt 1", MessageHud.instance.m_shown.Last());
+        wolf.SetLevel(31);
+        Assert.Contains("Sterne: 30 (Höchstzahl)", Host.Hover(wolf));
     }
 }
