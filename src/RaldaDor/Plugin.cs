@@ -8,7 +8,7 @@ namespace RaldaDor
 {
     [BepInPlugin(Guid, Name, Version)]
     [BepInDependency("com.jotunn.jotunn", BepInDependency.DependencyFlags.HardDependency)]
-    [BepInDependency("zenderen.valheim.betrvalheim", BepInDependency.DependencyFlags.SoftDependency)]
+    [BepInDependency(CaltabexValheimGuid, BepInDependency.DependencyFlags.SoftDependency)]
     [NetworkCompatibility(CompatibilityLevel.ClientMustHaveMod, VersionStrictness.Minor)]
     public class Plugin : BaseUnityPlugin
     {

@@ -72,12 +72,12 @@ namespace RaldaDor
                         ? t : Title(entry.Key.Section);
                 }
 
-                if (entry.Key.Section == "6 - Tameable creatures" && byKey.TryGetValue(entry.Key.Key, out Creatures.Spec spec2))
+                if (entry.Key.Section == Settings.CreatureSectionName && byKey.TryGetValue(entry.Key.Key, out Creatures.Spec spec))
                 {
-                    translated[setting] = chosen != null ? chosen.Name(spec2) : spec2.English;
+                    translated[setting] = chosen != null ? chosen.Name(spec) : spec.English;
                     translated[setting + ".d"] = chosen != null ? chosen.Food : own;
                 }
-                else if (entry.Key.Section == "9 - Game tames food" && gameByKey.TryGetValue(entry.Key.Key, out Creatures.Spec gameSpec))
+                else if (entry.Key.Section == Settings.GameFoodSectionName && gameByKey.TryGetValue(entry.Key.Key, out Creatures.Spec gameSpec))
                 {
                     translated[setting] = chosen != null ? chosen.Name(gameSpec) : gameSpec.English;
                     translated[setting + ".d"] = chosen != null ? chosen.GameFood : own;

@@ -38,7 +38,7 @@ internal static class Spawns
 
     public static void Refresh(string section)
     {
-        if (section == "10 - More monsters" && Originals.Count > 0)
+        if (section == Settings.MonstersSectionName && Originals.Count > 0)
         {
             ApplyAll();
         }
