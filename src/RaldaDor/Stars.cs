@@ -24,12 +24,12 @@ internal static class Stars
         private static bool Prefix(Character __instance)
         {
             int level = __instance.GetLevel();
-            if (level <= 3)
+            if (level <= GameMaxLevel)
             {
                 return true;
             }
 
-            float factor = 3f + ((level - 3) * Settings.HealthPerStar.Value);
+            float factor = 3f + ((level - GameMaxLevel) * Settings.HealthPerStar.Value);
             __instance.SetMaxHealth(__instance.GetMaxHealthBase() * factor);
             return false;
         }
@@ -47,12 +47,12 @@ internal static class Stars
             }
 
             int level = wielder.GetLevel();
-            if (level <= 3)
+            if (level <= GameMaxLevel)
             {
                 return;
             }
 
-            __result = 2f + ((level - 3) * Settings.DamagePerStar.Value);
+            __result = 2f + ((level - GameMaxLevel) * Settings.DamagePerStar.Value);
         }
     }
 
@@ -65,7 +65,7 @@ internal static class Stars
         private static IEnumerable<CodeInstruction> Transpiler(IEnumerable<CodeInstruction> instructions)
         {
             MethodInfo pow = AccessTools.Method(typeof(Mathf), nameof(Mathf.Pow));
-            MethodInfo dice = AccessTools.Method(typeof(Mathf), nameof(Mathf.Max), new[] { typeof(int), typeof(int) });
+            MethodInfo max = AccessTools.Method(typeof(Mathf), nameof(Mathf.Max), new[] { typeof(int), typeof(int) });
             MethodInfo factor = AccessTools.Method(typeof(Loot), nameof(Factor));
             List<CodeInstruction> code = new List<CodeInstruction>(instructions);
             bool inPow = false;
@@ -80,7 +80,7 @@ internal static class Stars
                 }
 
                 // Only the first int Mathf.Max after the Pow call is replaced.
-                if (!inPow || !code[i].Calls(dice))
+                if (!inPow || !code[i].Calls(max))
                 {
                     continue;
                 }
@@ -108,12 +108,12 @@ internal static class Stars
             }
 
             int level = character.GetLevel();
-            if (level <= 3)
+            if (level <= GameMaxLevel)
             {
                 return vanilla;
             }
 
-            return Mathf.Max(1, Mathf.RoundToInt(4f + ((level - 3) * Settings.LootPerStar.Value)));
+            return Mathf.Max(1, Mathf.RoundToInt(4f + ((level - GameMaxLevel) * Settings.LootPerStar.Value)));
         }
     }
 
@@ -212,16 +212,16 @@ internal static class Stars
             }
 
             Heightmap.Biome biome = WorldGenerator.instance != null ? WorldGenerator.instance.GetBiome(__instance.transform.position) : 0;
-            if (!Settings.BiomeStars.TryGetValue(biome, out ConfigEntry<int> tierMin))
+            if (!Settings.BiomeStars.TryGetValue(biome, out ConfigEntry<int> mostStars))
             {
                 return;
             }
 
-            int start = tierMin.Value + 1;
+            int top = mostStars.Value + 1;
             float chance = Settings.WildStarChance.Value;
-            while (level < start && UnityEngine.Random.Range(0f, 100f) < chance)
+            while (level < top && UnityEngine.Random.Range(0f, 100f) < chance)
             {
-                level = level + 1;
+                level++;
             }
         }
     }
