@@ -414,14 +414,13 @@ internal static class Animals {
         }
 
         Vector3 where = ai.transform.position;
-        List<Container> troughs = Troughs;
         float best = 100f;
-        for (int i = troughs.Count - 1; i >= 0; i--)
+        for (int i = Troughs.Count - 1; i >= 0; i--)
         {
-            Container candidate = troughs[i];
+            Container candidate = Troughs[i];
             if (candidate == null)
             {
-                troughs.RemoveAt(i);
+                Troughs.RemoveAt(i);
                 continue;
             }
 
@@ -508,7 +507,7 @@ internal static class Animals {
             return;
         }
 
-        view.InvokeRPC(Animals.TroughEatRpc, new object[] { state.TroughItem });
+        view.InvokeRPC(TroughEatRpc, new object[] { state.TroughItem });
         Fed(state);
         state.Trough = null;
     }

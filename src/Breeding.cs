@@ -11,7 +11,7 @@ namespace RaldaDor;
 // nearby no longer block breeding
 internal static class Breeding
 {
-    private static int Instances(UnityEngine.GameObject prefab, Vector3 center, float range, bool eventOnly, bool procreationOnly, Procreation self)
+    private static int Instances(GameObject prefab, Vector3 center, float range, bool eventOnly, bool procreationOnly, Procreation self)
     {
         // the stock count unless the offspring is the parent's own prefab
         if (procreationOnly || eventOnly || prefab == null || self.m_offspring == null || self.m_offspring.name != prefab.name ||
@@ -57,7 +57,7 @@ internal static class Breeding
                 "GetNrOfInstances",
                 new System.Type[]
                 {
-                    typeof(UnityEngine.GameObject),
+                    typeof(GameObject),
                     typeof(Vector3),
                     typeof(float),
                     typeof(bool),
@@ -74,11 +74,9 @@ internal static class Breeding
                     // the Procreation goes on the stack as the last argument;
                     // labels move to it so jumps into the call still arrive
                     // there
-                    yield return new CodeInstruction(OpCodes.Ldarg_0)
-                    {
-                    }.WithLabels(code.labels);
+                    yield return new CodeInstruction(OpCodes.Ldarg_0).WithLabels(code.labels);
                     code.labels.Clear();
-                    yield return new CodeInstruction(OpCodes.Call, own) { blocks = code.blocks, };
+                    yield return new CodeInstruction(OpCodes.Call, own) { blocks = code.blocks };
                     ++replaced;
                     continue;
                 }

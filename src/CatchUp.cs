@@ -58,7 +58,7 @@ internal static class CatchUp
             (
                 (candidate.transform.position - there).sqrMagnitude < range ||
                 Knockout.IsDown(candidate)
-                || (candidate.GetComponent<Tameable>() is Tameable tameToward && tameToward.m_saddle != null && tameToward.m_saddle.HaveValidUser())
+                || (candidate.GetComponent<Tameable>() is Tameable tameable && tameable.m_saddle != null && tameable.m_saddle.HaveValidUser())
             )
             {
                 continue;
@@ -90,15 +90,15 @@ internal static class CatchUp
     private static void Bring(Character tame, ZNetView view, Player player)
     {
         // behind the player, three plus the tame's radius, on the ground there
-        Transform player_transform = player.transform;
-        Vector3 point = player_transform.position - player_transform.forward * (3f + tame.GetRadius());
+        Transform playerTransform = player.transform;
+        Vector3 point = playerTransform.position - playerTransform.forward * (3f + tame.GetRadius());
         if (ZoneSystem.instance != null && ZoneSystem.instance.GetSolidHeight(point, out float height, 1000))
         {
-            point.y = Mathf.Max(height, player_transform.position.y - 1f) + 0.2f;
+            point.y = Mathf.Max(height, playerTransform.position.y - 1f) + 0.2f;
         }
         else
         {
-            point.y = player_transform.position.y + 0.2f;
+            point.y = playerTransform.position.y + 0.2f;
         }
 
         // the transform, the body and the ZDO have to agree or the next

@@ -24,7 +24,7 @@ internal static class HudProgress
     public static int Stars(int level) => Math.Max(0, level - 1);
 
     /// <summary>How many of the star pictures show at all; past the last picture a single one stands in.</summary>
-    public static int Pictures(int level) => Stars(level) <= Pictures5 ? Stars(level) : 1;
+    public static int Pictures(int level) => Stars(level) <= PictureCount ? Stars(level) : 1;
 
-    private const int Pictures5 = 5;
+    private const int PictureCount = 5;
 }

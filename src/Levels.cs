@@ -162,7 +162,7 @@ internal static class Levels
             }
 
             float share = Settings.FollowerShare.Value;
-            if (!(killer is Player { } player) || share <= 0f)
+            if (!(killer is Player player) || share <= 0f)
                 return;
 
             string owner = player.GetPlayerName();

@@ -84,8 +84,7 @@ namespace RaldaDor
         // A dedicated server draws no hud.
         if( ZNet.instance != null && ZNet.instance.IsDedicated() ) return;
         // A live bar already exists for this character.
-        Bar existing;
-        if( Bars.TryGetValue( c, out existing ) && existing.Gui != null ) return;
+        if( Bars.TryGetValue( c, out Bar existing ) && existing.Gui != null ) return;
         var gui = GuiOf( __instance, c );
         if( gui == null ) return;
         if( gui.activeInHierarchy )
