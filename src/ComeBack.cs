@@ -22,7 +22,7 @@ namespace RaldaDor
 
         // Taming is prefab-constant, so during a scan each prefab is asked
         // about once rather than hundreds of times.
-        static readonly Dictionary<int, bool> Tameable = new Dictionary<int, bool>();
+        static readonly Dictionary<int, bool> TameableByPrefab = new Dictionary<int, bool>();
 
         // ZDOMan's private m_objectsBySector: the view that reaches every
         // creature in the world, and it is complete only on the server.
@@ -93,7 +93,7 @@ namespace RaldaDor
             var sectors = SectorsOf(zdoMan);
             if (sectors == null) yield break;
 
-            Tameable.Clear();
+            TameableByPrefab.Clear();
 
             // The scan is spread over frames; the moves happen together once
             // it is done.
@@ -128,10 +128,10 @@ namespace RaldaDor
 
         static bool CanBeTamed(int prefab)
         {
-            if (Tameable.TryGetValue(prefab, out bool known)) return known;
+            if (TameableByPrefab.TryGetValue(prefab, out bool known)) return known;
             var obj = ZNetScene.instance != null ? ZNetScene.instance.GetPrefab(prefab) : null;
             known = obj != null && obj.GetComponent<Tameable>() != null;
-            Tameable[prefab] = known;
+            TameableByPrefab[prefab] = known;
             return known;
         }
 
