@@ -15,7 +15,6 @@ public class FollowTests
 
     private static float Distance(Component a, Component b) => Vector3.Distance(a.transform.position, b.transform.position);
 
-    // J14
     [Fact]
     public void A_follower_far_behind_is_brought_near_but_not_indoors_down_or_ridden()
     {
@@ -39,7 +38,6 @@ public class FollowTests
         Assert.True(Distance(follower, player) > 80f);
     }
 
-    // J15
     [Fact]
     public void A_big_follower_stops_a_metre_clear_plus_the_extra_distance()
     {
@@ -51,7 +49,6 @@ public class FollowTests
         Assert.InRange(Distance(troll, player), stop - 0.01f, stop + 0.3f);
     }
 
-    // J16
     [Fact]
     public void After_death_and_respawn_the_followers_gather_at_the_spawn_point()
     {

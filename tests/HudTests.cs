@@ -32,7 +32,6 @@ public class HudTests
 
     private static string Text(Transform parent, string name) => parent.Find(name).GetComponent<TMP_Text>().text;
 
-    // J12
     [Fact]
     public void The_display_replaces_the_bar_with_name_health_stars_and_status()
     {
@@ -62,7 +61,6 @@ public class HudTests
         Frames.Step(0.1f);
     }
 
-    // J13
     [Fact]
     public void The_bar_shows_one_star_and_the_count_unless_another_mod_shows_it()
     {

@@ -7,7 +7,6 @@ namespace RaldaDor.Tests;
 
 public class LevelTests
 {
-    // J8
     [Fact]
     public void A_tame_that_kills_earns_a_star_is_healed_and_announced()
     {
@@ -33,7 +32,6 @@ public class LevelTests
         Assert.Contains("Stars: 2 (the most)", Host.Hover(wolf));
     }
 
-    // J8
     [Fact]
     public void A_players_kill_pays_only_its_followers_within_30_m()
     {
@@ -49,7 +47,6 @@ public class LevelTests
         Assert.Contains("Stars: 0 (0% to the next)", Host.Hover(other));
     }
 
-    // J9
     [Fact]
     public void Five_stars_scale_health_damage_loot_and_size_by_the_settings()
     {
@@ -71,7 +68,6 @@ public class LevelTests
         Assert.Equal(600f * 6f, troll.GetMaxHealth());
     }
 
-    // J11
     [Fact]
     public void A_tame_killed_by_a_wolf_lies_down_then_gets_up_and_a_player_still_kills()
     {

@@ -9,7 +9,6 @@ namespace RaldaDor.Tests;
 
 public class LoadTests
 {
-    // J1
     [Fact]
     public void Load_binds_ten_sections_logs_and_patches_until_destroyed()
     {
@@ -36,7 +35,6 @@ public class LoadTests
         Assert.Contains("Stars: 0", Host.Hover(wolf));
     }
 
-    // J19
     [Fact]
     public void Setting_texts_are_german_or_english()
     {
@@ -50,7 +48,6 @@ public class LoadTests
         Assert.Equal("Taming time", french["1_taming.taming_time"]);
     }
 
-    // J20
     [Fact]
     public void Texts_read_as_words_in_the_selected_language()
     {

@@ -28,7 +28,6 @@ public class SpawnTests
     private static IEnumerable<Character> Spawned(string prefab) =>
         Character.GetAllCharacters().Where(c => c.gameObject.name == prefab + "(Clone)");
 
-    // J10
     [Fact]
     public void Two_star_spawns_roll_up_to_their_biomes_most_but_a_boss_never()
     {
@@ -42,7 +41,6 @@ public class SpawnTests
         Assert.Equal(3, Spawned("Troll").Single().GetLevel());
     }
 
-    // J17
     [Fact]
     public void More_monsters_scales_caps_and_intervals_at_once()
     {
@@ -57,7 +55,6 @@ public class SpawnTests
         Assert.Equal(9, data.m_maxSpawned);
     }
 
-    // J18
     [Fact]
     public void A_day_creature_keeps_its_wait_through_the_night()
     {

@@ -21,7 +21,6 @@ public class TamingTests
         trough.GetComponent<Container>().GetInventory().AddItem(ObjectDB.instance.GetItemPrefab(item).GetComponent<ItemDrop>().m_itemData);
     }
 
-    // J2
     [Fact]
     public void Fed_wild_deer_and_troll_end_tamed_and_stay_wild_without_their_food()
     {
@@ -63,7 +62,6 @@ public class TamingTests
         Assert.NotNull(Host.Spawn("Wolf", -20f).GetComponent<Tameable>());
     }
 
-    // J3
     [Fact]
     public void Taming_takes_the_set_time_and_only_near_a_player()
     {
@@ -127,7 +125,6 @@ public class TamingTests
         Assert.Equal(player.gameObject, wolf.GetComponent<MonsterAI>().GetFollowTarget());
     }
 
-    // J4
     [Fact]
     public void A_tamed_deer_follows_on_command_and_stays_on_the_next()
     {
@@ -158,7 +155,6 @@ public class TamingTests
 
     private static int Count(string prefab) => BaseAI.BaseAIInstances.Count(ai => ai.gameObject.name == prefab + "(Clone)");
 
-    // J5
     [Fact]
     public void Two_fed_tame_deer_have_a_tame_young_of_at_most_the_passed_stars()
     {
@@ -212,7 +208,6 @@ public class TamingTests
         Assert.True(Count("Deer") > 2);
     }
 
-    // J5
     [Fact]
     public void A_tame_following_a_player_has_no_young()
     {
@@ -227,7 +222,6 @@ public class TamingTests
         Assert.Equal(2, Count("Deer"));
     }
 
-    // J6
     [Fact]
     public void Tames_fight_their_own_kind_unless_it_is_being_tamed()
     {
@@ -241,7 +235,6 @@ public class TamingTests
         Assert.False(BaseAI.IsEnemy(tame, Host.Spawn("Troll", 12f)));
     }
 
-    // J7
     [Fact]
     public void A_boar_eats_the_food_set_and_its_own_again_when_emptied()
     {
